@@ -1,5 +1,4 @@
 using hs_client_framework;
-using hs_client_quad_cam;
 using System;
 using System.IO;
 using System.Xml;
