@@ -452,6 +452,7 @@ namespace hs_client_quad_cam {
                             byte[] jpegData = webClient.DownloadData(camList[aktCamImage].myUri);
                             System.IO.MemoryStream streamImage = new System.IO.MemoryStream(jpegData);
                             var jpegDecoder = new JpegBitmapDecoder(streamImage, BitmapCreateOptions.IgnoreImageCache, BitmapCacheOption.None);
+                            jpegDecoder.Frames[0].Freeze();
                             if (camImage != null) {
                                 camImage.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new dlgDisplayCam(displayCam), jpegDecoder.Frames[0], _threadSession);
                             }
