@@ -325,13 +325,13 @@ namespace hs_client_quad_cam {
                     height *= CQuadEnvironment._item.scaleHeight;
                 }
                 if (CQuadEnvironment._item.scaleCamera == 1) {
-                    double w1 = (double)width / _width;
-                    double h1 = (double)height / (double)_height;
+                    double w1 = width / _width;
+                    double h1 = height / _height;
                     scaleWidth *= Math.Max(w1, h1);
                     scaleHeight *= Math.Max(w1, h1);
                 } else if (CQuadEnvironment._item.scaleCamera == 2) {
-                    double w1 = (double)width / _width;
-                    double h1 = (double)height / (double)_height;
+                    double w1 = width / _width;
+                    double h1 = height / _height;
                     scaleWidth *= Math.Min(w1, h1);
                     scaleHeight *= Math.Min(w1, h1);
                 }
@@ -343,8 +343,8 @@ namespace hs_client_quad_cam {
                     myCamCanvas.Width = myDisplay.Width;
                     myCamCanvas.Height = myDisplay.Height;
                 }
-                camImage.SetValue(Canvas.TopProperty, (double)((myCamCanvas.Height - (double)_height) / 2d));
-                camImage.SetValue(Canvas.LeftProperty, (double)((myCamCanvas.Width - (double)_width) / 2d));
+                camImage.SetValue(Canvas.TopProperty, (myCamCanvas.Height - _height) / 2d);
+                camImage.SetValue(Canvas.LeftProperty, (myCamCanvas.Width - _width) / 2d);
                 baseWidth = _width;
                 baseHeight = _height;
             }
